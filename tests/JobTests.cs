@@ -77,6 +77,7 @@ public class JobTests : IDisposable
         SceneManager.LoadScene(0);
         MonoBehaviour.Frame(0);
         Assert.Equal(id, PlayerPrefs.GetString("deviceid"));
+        Assert.Contains(id, File.ReadAllText(PlayerPrefs.path));
         Assert.Equal((1920, 1080), (Screen.width, Screen.height));
     }
 

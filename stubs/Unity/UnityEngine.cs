@@ -186,22 +186,18 @@ namespace UnityEngine
         public static void Quit() => quitting?.Invoke();
     }
 
-    // Kept in a small JSON file, so a value lasts from one start to the next; SetString writes it at once.
+    // Kept in a small JSON file (read again when the host sets another path), so a saved value lasts from one start to the next.
     public static class PlayerPrefs
     {
         public static string path = "playerprefs.json";
+        static (string path, JsonObject values) prefs;
 
-        static JsonObject Read() => File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsObject() : new JsonObject();
-        public static string GetString(string key) => (string)Read()[key] ?? "";
+        static JsonObject Values => prefs.path == path ? prefs.values
+            : (prefs = (path, File.Exists(path) ? JsonNode.Parse(File.ReadAllText(path)).AsObject() : new JsonObject())).values;
 
-        public static void SetString(string key, string value)
-        {
-            var prefs = Read();
-            prefs[key] = value;
-            File.WriteAllText(path, prefs.ToJsonString());
-        }
-
-        public static void Save() { }
+        public static string GetString(string key) => (string)Values[key] ?? "";
+        public static void SetString(string key, string value) => Values[key] = value;
+        public static void Save() => File.WriteAllText(path, Values.ToJsonString());
     }
 
     public static class JsonUtility
