@@ -21,6 +21,7 @@ public static class Game
         Application.quitting += () => quit = true;
         SceneManager.sceneBuilder = Build;
         SceneManager.LoadScene(0);
+        MonoBehaviour.Frame(0);
         var lines = new BlockingCollection<string>();
         new Thread(() =>
         {
