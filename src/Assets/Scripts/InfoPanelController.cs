@@ -114,7 +114,7 @@ public class InfoPanelController : MonoBehaviour
                         for (int j = 0; j < data.Count; j++)
                         {
 
-                            GameObject copieInfo = (GameObject)Instantiate(resultTemplate, resultContainer.transform);
+                            GameObject copieInfo = Instantiate(resultTemplate, resultContainer.transform);
                             copieInfo.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, (687*j) * -1);
 
                             string time = (string)data[j]["drawtime"];
@@ -135,16 +135,16 @@ public class InfoPanelController : MonoBehaviour
 
                                         if (intNumber >= initialValue && intNumber <= initialValue+99)
                                         {
-                                            winningnumberText = winningnumberText + id[j1].ToString().PadLeft(4, '0') + " ";
+                                            winningnumberText = winningnumberText + id[j1].PadLeft(4, '0') + " ";
                                         }
                                     }
 
-                                    copieInfo.transform.GetChild(1).GetChild(row).GetChild(column).GetChild(0).GetComponent<Text>().text = winningnumberText.TrimEnd(); ;
+                                    copieInfo.transform.GetChild(1).GetChild(row).GetChild(column).GetChild(0).GetComponent<Text>().text = winningnumberText.TrimEnd();
                                     initialValue += 100;
                                 }
                             }
 
-                            var btn = copieInfo.AddComponent<TableRowOver>();
+                            copieInfo.AddComponent<TableRowOver>();
                             copieInfo.SetActive(true);
                         }
                         resultContainer.GetComponent<RectTransform>().sizeDelta = new Vector2(resultContainer.GetComponent<RectTransform>().sizeDelta.x, n * 687);
@@ -211,7 +211,7 @@ public class InfoPanelController : MonoBehaviour
 
                         for (int j = 0; j < data.Count; j++)
                         {
-                            GameObject copieInfo = (GameObject)Instantiate(fetchHistoryTemplate, fetchHistoryContainer.transform);
+                            GameObject copieInfo = Instantiate(fetchHistoryTemplate, fetchHistoryContainer.transform);
                             copieInfo.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, j * -51 - 70);
 
                             copieInfo.transform.GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text = (string)data[j]["transaction_id"];
@@ -357,13 +357,13 @@ public class InfoPanelController : MonoBehaviour
             //Create Bets
             for (int index = 0; index < currentTicket.Count; index++)
             {
-                GameObject copieInfo = (GameObject)Instantiate(detailsTemplate, detailsContainer.transform);
+                GameObject copieInfo = Instantiate(detailsTemplate, detailsContainer.transform);
                 copieInfo.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, index * -70 - 40);
 
                 copieInfo.transform.GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text = currentTicket[index]["digit"].ToString().PadLeft(4, '0');
                 copieInfo.transform.GetChild(1).GetChild(0).GetComponent<TextMeshProUGUI>().text = (string)currentTicket[index]["quantity"];
 
-                var btn = copieInfo.AddComponent<TableRowOver>();
+                copieInfo.AddComponent<TableRowOver>();
                 copieInfo.SetActive(true);
             }
             detailsContainer.GetComponent<RectTransform>().sizeDelta = new Vector2(detailsContainer.GetComponent<RectTransform>().sizeDelta.x, currentTicket.Count * 70 + 40);
@@ -403,7 +403,7 @@ public class InfoPanelController : MonoBehaviour
 
                     if (!jsonObject["error"].AsBool)
                     {
-                        balanceText.text = (jsonObject["currentBalance"]).ToString();
+                        balanceText.text = jsonObject["currentBalance"].ToString();
                         fetchGameHistory();
                     }
                 }
