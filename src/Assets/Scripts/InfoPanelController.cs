@@ -120,7 +120,7 @@ public class InfoPanelController : MonoBehaviour
                             string time = (string)data[j]["drawtime"];
 
                             copieInfo.transform.GetChild(0).GetChild(0).GetComponent<TextMeshProUGUI>().text = time;
-                            string[] id = data[j]["numbers"].ToString().Trim('[').Trim(']').Split(',');
+                            string[] winningNumbers = data[j]["numbers"].ToString().Trim('[').Trim(']').Split(',');
                             int initialValue = 0;
                             string winningnumberText;
 
@@ -129,13 +129,13 @@ public class InfoPanelController : MonoBehaviour
                                 for (int column = 0; column < 10; column++)
                                 {
                                     winningnumberText = "";
-                                    for (int j1 = 0; j1 < id.Length; j1++)
+                                    for (int j1 = 0; j1 < winningNumbers.Length; j1++)
                                     {
-                                        int intNumber = int.Parse(id[j1]);
+                                        int intNumber = int.Parse(winningNumbers[j1]);
 
                                         if (intNumber >= initialValue && intNumber <= initialValue+99)
                                         {
-                                            winningnumberText = winningnumberText + id[j1].PadLeft(4, '0') + " ";
+                                            winningnumberText = winningnumberText + winningNumbers[j1].PadLeft(4, '0') + " ";
                                         }
                                     }
 
